@@ -6,7 +6,6 @@ using System.Web.UI.WebControls;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.WebControls;
 using Microsoft.SharePoint.WebPartPages;
-using Microsoft.SharePoint.Utilities;
 using BelbeTec.Business;
 
 namespace BelbeTec

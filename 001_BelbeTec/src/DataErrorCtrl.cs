@@ -11,10 +11,18 @@ namespace BelbeTec
 	public class DataErrorCtrl : WebControl, INamingContainer
 	{
 		private LMWebPartDirector _director = null;
+		private string _headerKey = "DEC_Header";
+		private string _bodyKey = "DEC_Body";
 
 		public DataErrorCtrl(LMWebPartDirector director_)
 		{
 			_director = director_;
+		}
+
+		protected DataErrorCtrl(LMWebPartDirector director_, string headerKey_, string bodyKey_) : this(director_)
+		{
+			_headerKey = headerKey_;
+			_bodyKey = bodyKey_;
 		}
 
 		/// <summary>
@@ -31,9 +39,9 @@ namespace BelbeTec
 			writer.Write(@"<table width=""100%"" class=""rapidBody"" cellpadding=""0"" cellspacing=""0"" border=""0"">");
 			// The header and body are fixed resource strings; no exception detail is shown by this
 			// control.
-			writer.Write(string.Format(@"<tr><td><img src=""{0}/error.gif""></td><td align=""left""><span><b>{1}</b></span></td></tr>",_director.ResourcePath,Resources.Instance.GetString("DEC_Header")));
+			writer.Write(string.Format(@"<tr><td><img src=""{0}/error.gif""></td><td align=""left""><span><b>{1}</b></span></td></tr>",_director.ResourcePath,Resources.Instance.GetString(_headerKey)));
 			writer.Write(@"<tr><td align=""left"" colspan=""2"">");
-			writer.Write(string.Format(@"<span>{0}</span></td></tr></table>",Resources.Instance.GetString("DEC_Body")));
+			writer.Write(string.Format(@"<span>{0}</span></td></tr></table>",Resources.Instance.GetString(_bodyKey)));
 		}
 	}
 }

@@ -13,7 +13,6 @@ using System.Text;
 using System.Xml.Xsl;
 
 using BelbeTec.Business;
-using BelbeTec.Business.General;
 using BelbeTec.Business.LiveMeeting;
 
 namespace BelbeTec
@@ -34,7 +33,7 @@ namespace BelbeTec
 		private bool _enableCaching = true;		// default to true
 
 		// context menu items
-		private MenuItem miConfigurePublishing = null;
+		private Microsoft.SharePoint.WebPartPages.MenuItem miConfigurePublishing = null;
 
 		// primary UI panel
 		protected System.Web.UI.WebControls.PlaceHolder ctlContent = new PlaceHolder();
@@ -292,7 +291,7 @@ namespace BelbeTec
 			
 			// Created on every request, so its Enabled state always reflects this request's status
 			// and permissions.
-			miConfigurePublishing = new MenuItem(Resources.Instance.GetString("ULM_ConfigurePublishing"), 
+			miConfigurePublishing = new Microsoft.SharePoint.WebPartPages.MenuItem(Resources.Instance.GetString("ULM_ConfigurePublishing"), 
 				"ULM_PublishConfig", 
 				new EventHandler(ConfigurePublishingClick));
 

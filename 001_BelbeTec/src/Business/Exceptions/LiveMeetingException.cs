@@ -12,25 +12,29 @@ namespace BelbeTec.Business.Exceptions
 	/// </summary>
 	public class LiveMeetingException : ApplicationException
 	{
-		public FaultConditions FaultCondition = FaultConditions.Unknown;
+		public LMFaultEnum FaultCondition = LMFaultEnum.Unknown;
 
         public LiveMeetingException(string code_) : base(code_)
 		{
 			switch (code_)
 			{
                 case "Client.Authorization.NotOrganizer":
-					FaultCondition = FaultConditions.NotOrganizer;
+					FaultCondition = LMFaultEnum.NotOrganizer;
+					break;
+				case "Client.InvalidRequest.AttributeList":
+					FaultCondition = LMFaultEnum.AttributeList;
 					break;
 				default:
-					FaultCondition = FaultConditions.Unknown;
+					FaultCondition = LMFaultEnum.Unknown;
 					break;
 			}
 		}
+	}
 
-		public enum FaultConditions
-		{
-			NotOrganizer,
-			Unknown
-		}
+	public enum LMFaultEnum
+	{
+		NotOrganizer,
+		AttributeList,
+		Unknown
 	}
 }
