@@ -3,7 +3,7 @@
 <%@ Import Namespace="Microsoft.SharePoint.WebControls" %>
 <script runat="server">
 	// The site's lists as SharePoint shows them: fields by display name, then the items.
-	void Page_Load(object sender, EventArgs e)
+	void RenderLists()
 	{
 		SPWeb web = SPControl.GetContextWeb(Context);
 		if (Request.Form["delete"] != null)
@@ -33,4 +33,5 @@
 </script>
 <html><head><title>Site lists</title></head>
 <body><form method="post" action="Lists.aspx"><a href="Default.aspx">Back to the page</a>
+<% RenderLists(); %>
 </form></body></html>
