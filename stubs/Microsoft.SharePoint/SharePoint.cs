@@ -10,18 +10,16 @@ using System.Web;
 
 namespace Microsoft.SharePoint
 {
-	public enum SPFieldType { Invalid, Integer, Text, Note, DateTime, Number, URL, Boolean }
+	public enum SPFieldType { Text, DateTime, URL }
 
-	public enum SPListTemplateType { GenericList = 100, Events = 106 }
+	public enum SPListTemplateType { Events = 106 }
 
 	public class SPUser
 	{
-		public readonly string LoginName;
 		public readonly bool IsSiteAdmin;
 
-		internal SPUser(string loginName, bool isSiteAdmin)
+		internal SPUser(bool isSiteAdmin)
 		{
-			LoginName = loginName;
 			IsSiteAdmin = isSiteAdmin;
 		}
 	}
@@ -47,7 +45,7 @@ namespace Microsoft.SharePoint
 			get
 			{
 				string admins = "," + ConfigurationManager.AppSettings["SharePoint.SiteAdministrators"] + ",";
-				return new SPUser(CurrentUserName, admins.IndexOf("," + CurrentUserName + ",") >= 0);
+				return new SPUser(admins.IndexOf("," + CurrentUserName + ",") >= 0);
 			}
 		}
 
@@ -114,7 +112,6 @@ namespace Microsoft.SharePoint
 	{
 		public readonly Guid ID = Guid.NewGuid();
 		public readonly string Title;
-		public readonly string Description;
 		public readonly SPListTemplateType BaseTemplate;
 		public readonly SPFieldCollection Fields;
 		public readonly SPListItemCollection Items;
@@ -122,16 +119,15 @@ namespace Microsoft.SharePoint
 		internal SPList(SPWeb web, string title, string description, SPListTemplateType template)
 		{
 			Title = title;
-			Description = description;
 			BaseTemplate = template;
 			Fields = new SPFieldCollection(web);
 			Items = new SPListItemCollection(this);
-			Fields.Create("Title", "Title", SPFieldType.Text, true);
+			Fields.Create("Title", "Title");
 			if (template == SPListTemplateType.Events)
 			{
-				Fields.Create("EventDate", "Begin", SPFieldType.DateTime, true);
-				Fields.Create("EndDate", "End", SPFieldType.DateTime, false);
-				Fields.Create("Location", "Location", SPFieldType.Text, false);
+				Fields.Create("EventDate", "Begin");
+				Fields.Create("EndDate", "End");
+				Fields.Create("Location", "Location");
 			}
 		}
 	}
@@ -142,16 +138,12 @@ namespace Microsoft.SharePoint
 		private string _title;
 		private string _newTitle;
 		public readonly string InternalName;
-		public readonly SPFieldType Type;
-		public readonly bool Required;
 
-		internal SPField(SPWeb web, string internalName, string title, SPFieldType type, bool required)
+		internal SPField(SPWeb web, string internalName, string title)
 		{
 			_web = web;
 			InternalName = internalName;
 			_title = _newTitle = title;
-			Type = type;
-			Required = required;
 		}
 
 		/// <summary>The display name; a new one takes effect on Update.</summary>
@@ -191,12 +183,12 @@ namespace Microsoft.SharePoint
 			{
 				throw new ArgumentException("A field with the name " + name + " already exists.");
 			}
-			return Create(name, name, type, required).InternalName;
+			return Create(name, name).InternalName;
 		}
 
-		internal SPField Create(string internalName, string title, SPFieldType type, bool required)
+		internal SPField Create(string internalName, string title)
 		{
-			SPField field = new SPField(_web, internalName, title, type, required);
+			SPField field = new SPField(_web, internalName, title);
 			_fields.Add(field);
 			return field;
 		}
@@ -227,11 +219,6 @@ namespace Microsoft.SharePoint
 		internal SPListItemCollection(SPList list)
 		{
 			_list = list;
-		}
-
-		public int Count
-		{
-			get { return _items.Count; }
 		}
 
 		/// <summary>A new item; it joins the list on Update.</summary>
