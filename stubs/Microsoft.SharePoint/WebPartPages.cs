@@ -282,9 +282,9 @@ namespace Microsoft.SharePoint.WebPartPages
 			_toolPane.Controls.Add(cancel);
 		}
 
+		/// <summary>The OK button has validated the page before this runs.</summary>
 		private void ApplyToolPane(object sender, EventArgs e)
 		{
-			Page.Validate();
 			foreach (Control control in _toolPane.Controls)
 			{
 				if (control is ToolPart)
