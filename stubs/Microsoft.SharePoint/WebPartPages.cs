@@ -176,7 +176,7 @@ namespace Microsoft.SharePoint.WebPartPages
 		{
 			base.OnInit(e);
 			Apply(SharedKey);
-			Apply(PersonalKey);
+			if (EffectiveStorage == Storage.Personal) Apply(PersonalKey);
 			Page.InitComplete += new EventHandler(PageInitComplete);
 		}
 

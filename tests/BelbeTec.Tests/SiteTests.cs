@@ -243,6 +243,19 @@ namespace BelbeTec.Tests
 			Assert.DoesNotContain("ctlConfigurePublishing$btnOk", page.PostBack(Part, "menu:ULM_PublishConfig").Html);
 			page.PostBack(Part, "menu:MSOMenu_Edit");
 			Assert.Matches("name=\"" + System.Text.RegularExpressions.Regex.Escape(Field) + "txtPortalUrl\"[^>]*disabled", page.Html);
+			try
+			{
+				Assert.Equal(7, new SiteBrowser().Open("Default.aspx?PageView=Personal").ApplyToolPane(Part, "ctl00", "10").Titles(Part).Count);
+				SiteBrowser shared = new SiteBrowser().Open("Default.aspx").ApplyToolPane(Part, "rblJoinEntryAs", "User Id");
+				Assert.Equal(5, shared.Titles(Part).Count);
+				Assert.Contains("cn=alice&amp;", shared.Html);
+				Assert.Equal(7, new SiteBrowser().Open("Default.aspx?PageView=Personal").Titles(Part).Count);
+			}
+			finally
+			{
+				new SiteBrowser().Open("Default.aspx?PageView=Personal").ApplyToolPane(Part, "ctl00", "5");
+				new SiteBrowser().Open("Default.aspx").ApplyToolPane(Part, "rblJoinEntryAs", "Display Name");
+			}
 		}
 	}
 }
