@@ -6,16 +6,16 @@ through http_proxy. Portal web service (tickets): HTTPS on 127.0.0.1:8443 with t
 certificate portal.pem. Users, meetings and recordings come from data.json beside this file.
 GET /_user?id=ID on the conference center port chooses the user the portal answers for.
 """
-import datetime, json, os, secrets, ssl, sys, threading
+import datetime, json, os, secrets, ssl, threading
 from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
 from urllib.parse import parse_qs, urlsplit
 from xml.etree import ElementTree as ET
 from xml.sax.saxutils import escape, quoteattr
 
 HERE = os.path.dirname(os.path.abspath(__file__))
-DATA = json.load(open(os.path.join(HERE, sys.argv[1] if len(sys.argv) > 1 else "data.json")))
+DATA = json.load(open(os.path.join(HERE, "data.json")))
 NOW = datetime.datetime.now(datetime.timezone.utc).replace(microsecond=0)
-STATE = {"user": os.environ.get("LM_USER", DATA["currentUser"]), "tickets": {}}
+STATE = {"user": DATA["currentUser"], "tickets": {}}
 LOCK = threading.Lock()
 PORTAL_NS = "urn:LMPortal"
 SOAP_NS = "http://schemas.xmlsoap.org/soap/envelope/"
@@ -185,8 +185,8 @@ class Portal(Handler):
 
 
 def main():
-    cc = ThreadingHTTPServer(("127.0.0.1", int(os.environ.get("LM_CC_PORT", 8081))), ConfCenter)
-    portal = ThreadingHTTPServer(("127.0.0.1", int(os.environ.get("LM_PORTAL_PORT", 8443))), Portal)
+    cc = ThreadingHTTPServer(("127.0.0.1", 8081), ConfCenter)
+    portal = ThreadingHTTPServer(("127.0.0.1", 8443), Portal)
     context = ssl.SSLContext(ssl.PROTOCOL_TLS_SERVER)
     context.load_cert_chain(os.path.join(HERE, "portal.pem"))
     portal.socket = context.wrap_socket(portal.socket, server_side=True)
