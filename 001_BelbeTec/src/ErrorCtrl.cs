@@ -39,7 +39,7 @@ namespace BelbeTec
 			writer.Write(@"<tr><td colspan='2'>");
 			// Message and stack trace are HTML-encoded because they may hold text from user input
 			// or paths.
-			writer.Write(string.Format(@"<span>{0}</span></td></tr>", HttpUtility.HtmlEncode(_ex.Message)));
+			writer.Write(string.Format(@"<span>{0}</span><br>", HttpUtility.HtmlEncode(_ex.Message)));
 			// Without encoding, markup in the trace would be interpreted by the browser.
 			writer.Write(string.Format(@"<span>{0}</span></td></tr>", HttpUtility.HtmlEncode(_ex.StackTrace)));
 			writer.Write(@"</table>");

@@ -587,7 +587,7 @@ namespace BelbeTec
 			}
 			
 			//replace conference center and user id info
-			return string.Format(link_, this.ConferenceCenter, userId);
+			return string.Format(link_, this.ConferenceCenter, HttpUtility.UrlEncode(userId));
 		}
 
 		/// <summary>

@@ -90,10 +90,11 @@ namespace BelbeTec.Installer {
 			catch
 			{
 				MessageBox.Show("An unexpected error occurred during CAS update.  No files have been modified.", "Error", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+				_webConfigPolicyConfigPairs.Clear();
 			}
 
-			// Only sites whose paths were all resolved before any failure are in this collection.
-			// Each one is updated on its own, so one failure does not stop the others.
+			// The collection holds every site only when all of them were resolved; after a failure
+			// it is empty. Each one is updated on its own, so one failure does not stop the others.
 			foreach(string webConfigPath in _webConfigPolicyConfigPairs.Keys)
 			{
 				UpdatePolicyFile(webConfigPath, _webConfigPolicyConfigPairs[webConfigPath]);

@@ -21,11 +21,11 @@ PORTAL_NS = "urn:LMPortal"
 SOAP_NS = "http://schemas.xmlsoap.org/soap/envelope/"
 FIELDS = {  # request -> field -> option element
     "ListMeetingsRequest": {"name": "StringOption", "mid": "StringOption", "title": "StringOption",
-                            "owner": "StringOption", "startTime": "TimeOption", "duration": "DecimalOption",
+                            "owner": "StringOption", "startTime": "TimeOption", "duration": "DurationOption",
                             "isOngoing": "BooleanOption", "audiencePassword": "StringOption",
                             "presenterPassword": "StringOption"},
     "ListRecordings4Request": {"name": "StringOption", "reid": "StringOption", "title": "StringOption",
-                               "owner": "StringOption", "startTime": "TimeOption", "duration": "DecimalOption",
+                               "owner": "StringOption", "startTime": "TimeOption", "duration": "DurationOption",
                                "password": "StringOption"},
 }
 

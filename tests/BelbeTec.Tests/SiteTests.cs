@@ -50,9 +50,9 @@ namespace BelbeTec.Tests
 			SiteBrowser page = new SiteBrowser().Open("Default.aspx");
 			Assert.Equal(new[] { "Kickoff", "Design review", "Standup", "Budget", "Training" }, page.Titles(Part));
 			Assert.Contains("Page 1 of 2", page.Html);
-			Assert.Contains("present?id=alice-kickoff&amp;cn=Alice Jones&amp;pw=pre1", page.Html);
+			Assert.Contains("present?id=alice-kickoff&amp;cn=Alice+Jones&amp;pw=pre1", page.Html);
 			Assert.Contains("cc/belbetec/attend?id=alice-kickoff&amp;pw=aud1", page.Html);
-			Assert.Contains("present?id=alice-place&amp;cn=Alice Jones&amp;pw=prep&amp;recording_agreement=accepted", page.Html);
+			Assert.Contains("present?id=alice-place&amp;cn=Alice+Jones&amp;pw=prep&amp;recording_agreement=accepted", page.Html);
 			Assert.DoesNotContain("Planning next quarter", page.Html);
 
 			Assert.Equal(new[] { "All hands", "Retrospective" }, page.PostBack(Ctl + "lnkNext", "").Titles(Part));
@@ -119,6 +119,8 @@ namespace BelbeTec.Tests
 			Assert.Contains("View Recordings", page.Html);
 			try
 			{
+				new SiteBrowser().Open("Default.aspx").ApplyToolPane(Part, "txtQueryDays", "1");
+				Assert.Equal(new[] { "Kickoff recording" }, new SiteBrowser().Open("Default.aspx").Titles(Part));
 				page.ApplyToolPane(Part, "txtQueryDays", "45");
 				Assert.Equal(new[] { "Old recording", "Review recording", "Kickoff recording" }, new SiteBrowser().Open("Default.aspx").Titles(Part));
 				Assert.Equal(new[] { "Review recording", "Old recording", "Kickoff recording" }, page.PostBack(Ctl + "sort_title", "").PostBack(Ctl + "sort_title", "").Titles(Part));
@@ -140,7 +142,7 @@ namespace BelbeTec.Tests
 				Part + "$ctlConfigurePublishing$ddlExistingEventCalendars", id);
 			page.Click(Ctl + "btnPublish", Ctl + "publish", "r1");
 			var row = SiteBrowser.ListRows(title).Skip(1).Single();
-			Assert.Equal(new[] { "Kickoff recording", "r1", "Recording" }, new[] { row[0], row[4], row[7] });
+			Assert.Equal(new[] { "Kickoff recording", "r1", "01:00:00", "Recording" }, new[] { row[0], row[4], row[5], row[7] });
 		}
 	}
 

@@ -32,7 +32,7 @@ namespace BelbeTec.Business
 			portal.Credentials = System.Net.CredentialCache.DefaultCredentials;
 		
 			// This component communicates with an untrusted certificate.
-			ServicePointManager.CertificatePolicy = new TrustAllCertificatePolicy();
+			ServicePointManager.CertificatePolicy = new LocalCertificatePolicy();
 
 			// Allow Portal to make a Ticket for the user.
 			LMPortal.Status ticketStatus = LMPortal.Status.Undefined;
@@ -120,7 +120,7 @@ namespace BelbeTec.Business
 			
 			if (ConferenceCenter.Length == 0 || ConferenceCenter.Length > 64) 
 			{
-				throw new ArgumentException("ConferenceCenter", "ConferenceCenter is not valid");
+				throw new ArgumentException("ConferenceCenter is not valid", "ConferenceCenter");
 			}
 
 			XmlDocument doc = new XmlDocument();
@@ -144,9 +144,10 @@ namespace BelbeTec.Business
 
 				// Send the request. 
 				request.ContentLength = buffer.Length;
-				Stream stream = request.GetRequestStream();
-				stream.Write(buffer, 0, buffer.Length);
-				stream.Close();
+				using (Stream stream = request.GetRequestStream())
+				{
+					stream.Write(buffer, 0, buffer.Length);
+				}
 
 				// Get a response.
 				response = (HttpWebResponse)request.GetResponse();

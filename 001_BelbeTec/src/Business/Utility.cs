@@ -43,13 +43,13 @@ namespace BelbeTec.Business
 	}
 
 	/// <summary>
-	/// Accepts any server certificate, for the portal's untrusted one.
+	/// Accepts valid server certificates, and the untrusted one of a portal on the local host.
 	/// </summary>
-	public class TrustAllCertificatePolicy : ICertificatePolicy
+	public class LocalCertificatePolicy : ICertificatePolicy
 	{
 		public bool CheckValidationResult(ServicePoint srvPoint, X509Certificate certificate, WebRequest request, int certificateProblem)
 		{
-			return true;
+			return certificateProblem == 0 || (request != null && request.RequestUri.IsLoopback);
 		}
 	}
 }

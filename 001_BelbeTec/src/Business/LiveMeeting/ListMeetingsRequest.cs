@@ -56,7 +56,7 @@ namespace BelbeTec.Business.LiveMeeting
 		}
 
 		private RequestType _requestType;
-		private DateTime _currentDate = DateTime.Now;
+		private DateTime _currentDate = DateTime.UtcNow;
 		private ListMeetingsResponse _response = null;
 
 		public ListMeetingsRequest(RequestType requestType_)

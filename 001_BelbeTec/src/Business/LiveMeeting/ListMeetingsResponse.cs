@@ -61,7 +61,7 @@ namespace BelbeTec.Business.LiveMeeting
 				{
 					nl = n.SelectNodes(
 						"StringOption|TimeOption|ApplicationSharingOption|BooleanOption|" +
-						"DecimalOption|EmptyOption");
+						"DecimalOption|DurationOption|EmptyOption");
 
 					strSb.Append("<meeting ");
 

@@ -52,7 +52,7 @@ namespace BelbeTec.Business.LiveMeeting
 		}
 
 		private RequestType _requestType;
-		private DateTime _currentDate = DateTime.Now;
+		private DateTime _currentDate = DateTime.UtcNow;
 		private ListRecordingsResponse _response = null;
 
 		public ListRecordingsRequest(RequestType requestType_)
