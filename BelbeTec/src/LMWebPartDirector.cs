@@ -242,8 +242,7 @@ namespace BelbeTec
 		{
 			get
 			{
-				string url = _currentUser.Ticket;
-				return url;
+				return _currentUser.Ticket;
 			}
 		}
 
@@ -254,8 +253,7 @@ namespace BelbeTec
 		{
 			get
 			{
-				string url = _currentUser.Ticket;
-				return url;
+				return _currentUser.Ticket;
 			}
 		}
 
@@ -266,8 +264,7 @@ namespace BelbeTec
 		{
 			get
 			{
-				string url = _currentUser.Ticket;
-				return url;
+				return _currentUser.Ticket;
 			}
 		}
 

@@ -94,7 +94,7 @@ namespace BelbeTec
 			txtPortalUrl = new TextBox();
 			txtPortalUrl.ID = "txtPortalUrl";
 			txtPortalUrl.Text = _director.PortalUrl;
-			txtPortalUrl.Width = Unit.Percentage((Double) 100);
+			txtPortalUrl.Width = Unit.Percentage(100);
 			txtPortalUrl.Enabled = _director.AllowConfigureSharedProperties;
 			this.Controls.Add(txtPortalUrl);
 

@@ -68,7 +68,7 @@ namespace BelbeTec.Business
 				&& !row_.IsNull(DurationCol))
 			{
 				long durationSeconds = Int64.Parse((string)row_[DurationCol]);
-				_duration = TimeSpan.FromSeconds((double)durationSeconds);
+				_duration = TimeSpan.FromSeconds(durationSeconds);
 				// If duration is greater than 24 hours, assume this is a recurring meeting and
 				// chop off the end of the duration.
 				if (_duration.Days > 0)

@@ -65,7 +65,7 @@ namespace BelbeTec.Business
 				&& !row_.IsNull(DurationCol))
 			{
 				long durationSeconds = Int64.Parse((string)row_[DurationCol]);
-				_duration = TimeSpan.FromSeconds((double)durationSeconds);
+				_duration = TimeSpan.FromSeconds(durationSeconds);
 			}
 			if (row_.Table.Columns.Contains(PasswordCol) 
 				&& !row_.IsNull(PasswordCol))
